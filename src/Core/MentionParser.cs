@@ -18,7 +18,7 @@ public static class MentionParser {
     /// active @ trigger. The word must start at the beginning of the text or after
     /// whitespace, and must not contain whitespace between @ and cursor.
     /// </summary>
-    public static (int triggerStart, string query)? FindActiveAt(string text, int cursorPos) {
+    public static (int TriggerStart, string Query)? FindActiveAt(string text, int cursorPos) {
         // A cursor at 0 has nothing before it, so no trigger is possible.
         if (string.IsNullOrEmpty(text) || cursorPos <= 0) {
             return null;

@@ -1,6 +1,7 @@
 /*
  * A channel tab: a rounded, padded text label that calls OnSelect when tapped and tints on hover.
- * The widget carries the tab's data and callbacks, while its state keeps only the hover flag and
+ * The label is followed by the unread count when there is one, and, while the pointer is over the
+ * tab, by a close control that calls OnClose. The widget carries the tab's data and callbacks, while its state keeps only the hover flag and
  * rebuilds through SetState on pointer enter and leave. An active tab gets a stronger primary fill
  * and a one-unit border. Inactive tabs are transparent unless hovered.
  */
@@ -53,12 +54,28 @@ internal class TabState : State<Tab>
     {
         // The constraint box bounds the label's size, so short and long channel names both keep
         // the tab within a fixed width range.
-        return
+        List<Widget> children =
         [
             new ConstrainedBox(
                 new LayoutConstraints(40, 120, 0, float.MaxValue),
                 new Text(Widget.Name, new TextStyle { FontSize = 12, Color = Widget.IsActive ? activeColor : _hovered ? hoverColor : inactiveColor }))
         ];
+
+        // Lines that arrived while another channel was active are counted in a small pill.
+        if (Widget.UnreadCount > 0)
+            children.Add(new Container(
+                style: new BoxStyle { Color = activeColor.WithAlpha(0.25f), CornerRadius = new Vector4(6) },
+                child: new Padding(
+                    EdgeInsets.Symmetric(0, 4),
+                    new Text(Widget.UnreadCount.ToString(), new TextStyle { FontSize = 10, Color = activeColor }))));
+
+        // The close control appears only under the pointer, so a row of tabs stays uncluttered.
+        if (_hovered)
+            children.Add(new GestureDetector(
+                child: new Padding(EdgeInsets.Only(left: 4), new Text("×", new TextStyle { FontSize = 12, Color = hoverColor })),
+                onTap: _ => Widget.OnClose()));
+
+        return children;
     }
 
     public override Widget Build(BuildContext context)

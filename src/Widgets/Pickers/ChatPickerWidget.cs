@@ -12,7 +12,6 @@ using Gui.Rendering;
 using Gui.Widgets.Animations;
 using Gui.Widgets.Basic;
 using Gui.Widgets.Framework;
-using Gui.Widgets.Gestures;
 using Gui.Widgets.Layout;
 using Gui.Widgets.Painting;
 using Gui.Widgets.Scroll;

@@ -200,10 +200,11 @@ internal class CommandRowState : State<CommandRow>
     {
         var cs = Theme.Of(context).ColorScheme;
 
+        var normalSpan = new SpanStyle { FontSize = 14, Color = cs.OnSurface };
         var accentSpan = new SpanStyle { FontSize = 14, Color = cs.Primary };
-        // Builds the name spans highlighted against the current query, passing the same accent
-        // style for both style arguments.
-        var nameSpans = MentionParser.BuildHighlightedSpans(Widget.Command.Name, Widget.Query, accentSpan, accentSpan);
+        // Builds the name spans against the current query: the matched part takes the accent style
+        // and the rest of the name the normal one.
+        var nameSpans = MentionParser.BuildHighlightedSpans(Widget.Command.Name, Widget.Query, normalSpan, accentSpan);
 
         var trailing = new List<Widget>
         {
