@@ -70,13 +70,11 @@ public abstract class ApiBase(StandInGame game, ChatCommands commands) : ICoreAP
 public class ServerApi(StandInGame game, ChatCommands commands) : ApiBase(game, commands),
     ICoreServerAPI, IServerEventAPI, IServerNetworkAPI
 {
-    internal readonly Dictionary<string, ServerChannel> Channels = [];
-
     public IServerEventAPI Event => this;
     public IServerNetworkAPI Network => this;
     public event PlayerDelegate? PlayerJoin;
 
-    public IServerNetworkChannel RegisterChannel(string channelName) => Channels[channelName] = new ServerChannel(channelName, Game);
+    public IServerNetworkChannel RegisterChannel(string channelName) => new ServerChannel(channelName, Game);
 
     internal void Join(IServerPlayer player) => PlayerJoin?.Invoke(player);
 }

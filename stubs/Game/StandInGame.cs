@@ -50,8 +50,8 @@ public class StandInGame(string dataFolder, TextWriter output)
             case "hotkey": if (!Client.PressHotKey(rest.Trim())) Print("no handler for hotkey " + rest.Trim()); break;
             case "type": foreach (var c in rest) PressKey(KeyCodeOf(c), c, false); break;
             case "key": PressKey((int)Enum.Parse<GlKeys>(args[0] == "Backspace" ? "BackSpace" : args[0]), null, args.Contains("alt")); break;
-            case "tap": if (!OpenWindows().Any(w => w.Tap(rest))) Print("nothing shows " + rest); break;
-            case "hover": if (!OpenWindows().Any(w => w.Hover(rest))) Print("nothing shows " + rest); break;
+            case "tap": if (!MouseWindows().Any(w => w.Tap(rest))) Print("nothing shows " + rest); break;
+            case "hover": if (!MouseWindows().Any(w => w.Hover(rest))) Print("nothing shows " + rest); break;
             case "tick": for (var i = 0; i < Math.Round(Number(args[0]) / FrameSeconds); i++) Frame(); break;
             case "window": ChatWindow()?.MoveAndResize(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[2]), Number(args[3]))); break;
             case "close": ChatWindow()?.TryClose(); break;
@@ -113,6 +113,8 @@ public class StandInGame(string dataFolder, TextWriter output)
     }
 
     private IEnumerable<GuiBase> OpenWindows() => Client.OpenedGuis.OfType<GuiBase>().ToList();
+
+    private IEnumerable<GuiBase> MouseWindows() => OpenWindows().Where(w => w.ShouldReceiveMouseEvents());
 
     private GuiBase? ChatWindow() => OpenWindows().FirstOrDefault(w => w.DialogType == EnumDialogType.Dialog);
 
