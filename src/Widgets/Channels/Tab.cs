@@ -2,8 +2,9 @@
  * A channel tab: a rounded, padded text label that calls OnSelect when tapped and tints on hover.
  * The label is followed by the unread count when there is one, and, while the pointer is over the
  * tab, by a close control that calls OnClose. The widget carries the tab's data and callbacks, while
- * its state keeps only the hover flag and rebuilds through SetState on pointer enter and leave. An active tab gets a stronger primary fill
- * and a one-unit border. Inactive tabs are transparent unless hovered.
+ * its state keeps only the hover flag and rebuilds through SetState on pointer enter and leave. An
+ * active tab gets a stronger primary fill and a one-unit border. Inactive tabs are transparent unless
+ * hovered.
  */
 using Gui.Rendering;
 using Gui.Rendering.Text;
