@@ -19,6 +19,7 @@ public class ChannelTests
     {
         var output = Play.Script(Session + """
 
+            chat 7 OthersMessage arrives while open
             screen
             tap Traders
             screen
@@ -27,11 +28,12 @@ public class ChannelTests
             screen
             """);
         var screens = output.Split("== HudDialogChatReplacement");
-        Assert.Contains("General\nTraders\n1\n", screens[1]);
+        Assert.Contains("General\nTraders\n1\n7\n1\n", screens[1]);
         Assert.Contains("hello all", screens[1]);
-        Assert.Contains("General\nTraders\n[icon menu.svg]\n", screens[2]);
+        Assert.Contains("General\nTraders\n7\n1\n[icon menu.svg]\n", screens[2]);
         Assert.Contains("Ann\nselling\n# Traders\n", screens[2]);
-        Assert.Contains("General\n[icon menu.svg]\n", screens[3]);
+        Assert.StartsWith("General\n7\n1\n", screens[3][(screens[3].IndexOf('\n') + 1)..]);
+        Assert.DoesNotContain("Traders", screens[3]);
         Assert.Contains("hello all\n# General\n", screens[3]);
     }
 

@@ -27,7 +27,11 @@ internal class TabBar : StatelessWidget
     public Action<int> OnClose { get; }
     public Action OnNewTab { get; }
 
-    public override Widget Build(BuildContext context)
+    /// <summary>
+    /// The row is built again whenever the controller notifies, so a tab for a new channel and the
+    /// unread counts appear as lines arrive.
+    /// </summary>
+    public override Widget Build(BuildContext context) => new ListenableBuilder(Controller, _ =>
     {
         var children = Controller.Tabs
             .Select(id => (Widget)new Tab(
@@ -39,5 +43,5 @@ internal class TabBar : StatelessWidget
             .ToList();
         children.Add(new BrowseButton(OnNewTab));
         return new Padding(EdgeInsets.Symmetric(4, 6), new Row(spacing: 4, children: children));
-    }
+    });
 }
