@@ -73,19 +73,23 @@ public class CommandTests
     }
 
     [Fact]
-    public void PickerKeysWithNoItemsChangeNothing()
+    public void PickerWithNoItemsIgnoresDownAndSendsTheLineOnEnter()
     {
         var output = Play.Script(Commands + """
 
             hotkey chatui-servercommand
             type zzz
             key Down
+            screen
             key Enter
             screen
             """);
-        var window = Play.LastScreenOf(output, "HudDialogChatReplacement");
-        Assert.Contains("> /zzz", window);
-        Assert.Contains("Nothing matches /zzz", window);
+        var screens = output.Split("== HudDialogChatReplacement");
+        Assert.Contains("> /zzz", screens[1]);
+        Assert.Contains("Nothing matches /zzz", screens[1]);
+        Assert.Contains("server got [group 0]: /zzz\n", screens[1]);
+        Assert.Contains("> \n", screens[2]);
+        Assert.DoesNotContain("Nothing matches", screens[2]);
     }
 
     [Fact]

@@ -530,7 +530,8 @@ namespace ChatUI.Widgets.Chat
         /// <summary>
         /// Shared navigation for both pickers. Up and Down move the selection, clamped to [0,
         /// itemCount-1]. Tab or Enter commits, and Escape hides. All four keys are marked handled,
-        /// and other keys are left alone. For example, with 3 items and index 2, Down keeps 2.
+        /// except Enter with no items, which is left to the field so the line is sent as typed.
+        /// Other keys are left alone. For example, with 3 items and index 2, Down keeps 2.
         /// </summary>
         private void HandlePickerKeyDown(KeyboardEvent e, int itemCount,
             Func<int> getIndex, Action<int> setIndex, Action commit, Action hide)
@@ -551,8 +552,9 @@ namespace ChatUI.Widgets.Chat
             }
             else if (e.KeyCode == (int)GlKeys.Tab || e.KeyCode == (int)GlKeys.Enter)
             {
-                // The commit closures skip an out-of-range index, but the key is marked handled
-                // either way.
+                // With nothing to commit, Enter falls through to the field's submit. The commit
+                // closures skip an out-of-range index, and the key is marked handled.
+                if (itemCount == 0 && e.KeyCode == (int)GlKeys.Enter) return;
                 commit();
                 e.Handled = true;
             }
