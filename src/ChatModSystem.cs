@@ -17,7 +17,7 @@ public class ChatModSystem : ModSystem
 {
     /// <summary>The domain of the mod's lang keys and icons.</summary>
     public const string ModId = "chatui";
-    private const string ConfigFile = "chatui.json";
+    public const string ConfigFile = "chatui.json";
 
     private HudDialogChatReplacement? _dialog;
 

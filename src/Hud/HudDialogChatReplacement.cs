@@ -80,7 +80,7 @@ public class HudDialogChatReplacement : GuiBase
         config.WindowY = WindowPos.Y;
         config.WindowWidth = WindowSize.X;
         config.WindowHeight = WindowSize.Y;
-        capi.StoreModConfig(config, "chatui.json");
+        capi.StoreModConfig(config, ChatModSystem.ConfigFile);
         _controller.IsDialogOpen = false;
         base.OnGuiClosed();
     }
