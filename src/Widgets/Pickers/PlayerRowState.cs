@@ -19,8 +19,8 @@ using ChatUI.Widgets.Shared;
 
 namespace ChatUI.Widgets.Pickers;
 
-// Standalone State for PlayerRow so that hover setState only rebuilds this
-// single row, not the whole MentionPicker subtree.
+// Standalone State for PlayerRow so that hover SetState only rebuilds this
+// single row, not the whole PlayerPickerWidget subtree.
 internal class PlayerRowState : State<PlayerRow>
 {
     /// <summary>
